@@ -212,7 +212,7 @@ namespace v275Service.Service
             stopWatch.Start();
 
             // The call is not awaited, so the polling below begins while the request may still be
-            // in flight, and its exceptions other than cancellation go unobserved.
+            // in flight; a timeout or a refused connection is logged there and nothing escapes it.
             SendShutdownMsg(timeUntilShutdown);
 
             bool timeLeft = false;
@@ -295,7 +295,7 @@ namespace v275Service.Service
                 HttpResponseMessage response = await NavigationServer.SendAsync(Request);
                 Log.Trace("HTTP shutdown command was sent: " + ((response.IsSuccessStatusCode) ? "success was returned" : "failed"));
             }
-            catch (OperationCanceledException)
+            catch (Exception e) when (e is OperationCanceledException || e is HttpRequestException)
             {
                 Log.Trace("HTTP command to the gateway failed to send");
             }
@@ -325,9 +325,9 @@ namespace v275Service.Service
                         break;
                     }
                 }
-                catch (OperationCanceledException)
+                catch (Exception e) when (e is OperationCanceledException || e is HttpRequestException)
                 {
-                    // Ignore timeouts. We want to retry
+                    // Ignore timeouts and refused connections. We want to retry
                 }
             }
             if (response != null)
