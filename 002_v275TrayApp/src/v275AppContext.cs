@@ -73,6 +73,9 @@ namespace v275TrayApp
                 BalloonTipText = "V275 Service Manager"
             };
 
+            _notifyIcon.Click += _notifyIcon_Click;
+            _notifyIcon.DoubleClick += _notifyIcon_DoubleClick;
+
             _notifyIcon.ContextMenuStrip.Items.Add("Show V275 Service Window", null, ShowWindowClicked);
             _notifyIcon.ContextMenuStrip.Items.Add(new ToolStripSeparator());
             _notifyIcon.ContextMenuStrip.Items.Add("Exit", null, ExitAppClicked);
