@@ -14,13 +14,15 @@ namespace V275
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
-    using System.Net;
-    using System.Text;
     using System.Text.Json.Nodes;
+    using Microsoft.AspNetCore.Builder;
+    using Microsoft.AspNetCore.Http;
+    using Microsoft.Extensions.Hosting;
+    using Microsoft.Extensions.Logging;
 
     class Program
     {
-        static int Main(string[] args)
+        static void Main(string[] args)
         {
             Dictionary<string, string> options = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             foreach (string arg in args)
@@ -39,83 +41,53 @@ namespace V275
                 .ToDictionary(n => (int)n["enumeration"]);
             string logFile = options.ContainsKey("log") ? Path.Combine(options["log"], "V275.log") : null;
 
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", options.GetValueOrDefault("webPort", "8080")));
-            listener.Start();
-            Console.WriteLine("V275 stand-in listening on " + listener.Prefixes.First());
+            WebApplicationBuilder builder = WebApplication.CreateBuilder();
+            builder.Logging.SetMinimumLevel(LogLevel.Warning);
+            WebApplication app = builder.Build();
+            app.Urls.Add("http://127.0.0.1:" + options.GetValueOrDefault("webPort", "8080"));
 
-            bool running = true;
-            while (running)
+            app.Use(async (context, next) =>
             {
-                HttpListenerContext context = listener.GetContext();
-                string method = context.Request.HttpMethod;
-                string[] path = context.Request.Url.AbsolutePath.Trim('/').Split('/');
-                int status = 200;
-                string body = "";
-                JsonObject node = null;
-                int enumeration;
-                if (path.Length > 3 && path[3] == "connection")
-                {
-                    // The node's routes are matched with its enumeration set aside.
-                    if (!int.TryParse(path[2], out enumeration) || !nodes.TryGetValue(enumeration, out node))
-                    {
-                        status = 404;
-                    }
-                    path[2] = "{enumeration}";
-                }
-
-                string route = string.Join("/", path);
-                if (status == 404)
-                {
-                }
-                else if (method == "GET" && route == "ocr/product")
-                {
-                    body = "{}";
-                }
-                else if (method == "PUT" && route == "api/printinspection/system/shutdown")
-                {
-                    running = false;
-                }
-                else if (method == "GET" && route == "api/printinspection/devices")
-                {
-                    body = devices.ToJsonString();
-                }
-                else if (method == "GET" && route == "api/printinspection/{enumeration}/connection")
-                {
-                    body = new JsonObject
-                    {
-                        ["connected"] = (bool)node["connected"],
-                        ["communicating"] = (bool)node["connected"],
-                        ["mac"] = (string)node["cameraMac"]
-                    }.ToJsonString();
-                }
-                else if (method == "PUT" && (route == "api/printinspection/{enumeration}/connection/connect" ||
-                                             route == "api/printinspection/{enumeration}/connection/disconnect"))
-                {
-                    node["connected"] = path[4] == "connect";
-                }
-                else
-                {
-                    status = 404;
-                }
-
-                string line = string.Format("{0:O} {1} {2} {3}", DateTime.Now, method, context.Request.Url.PathAndQuery, status);
+                await next();
+                string line = string.Format("{0:O} {1} {2}{3} {4}", DateTime.Now, context.Request.Method,
+                    context.Request.Path, context.Request.QueryString, context.Response.StatusCode);
                 Console.WriteLine(line);
                 if (logFile != null)
                 {
                     File.AppendAllText(logFile, line + Environment.NewLine);
                 }
+            });
 
-                byte[] bytes = Encoding.UTF8.GetBytes(body);
-                context.Response.StatusCode = status;
-                context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-            }
+            app.MapGet("/ocr/product", () => Results.Ok());
+            app.MapPut("/api/printinspection/system/shutdown", () =>
+            {
+                app.Lifetime.StopApplication();
+                return Results.Ok();
+            });
+            app.MapGet("/api/printinspection/devices", () => Results.Text(devices.ToJsonString(), "application/json"));
+            app.MapGet("/api/printinspection/{enumeration}/connection", (int enumeration) =>
+            {
+                JsonObject node;
+                if (!nodes.TryGetValue(enumeration, out node))
+                {
+                    return Results.NotFound();
+                }
+                return Results.Json(new { connected = (bool)node["connected"], communicating = (bool)node["connected"], mac = (string)node["cameraMac"] });
+            });
+            app.MapPut("/api/printinspection/{enumeration}/connection/{change:regex(^(connect|disconnect)$)}", (int enumeration, string change) =>
+            {
+                JsonObject node;
+                if (!nodes.TryGetValue(enumeration, out node))
+                {
+                    return Results.NotFound();
+                }
+                node["connected"] = change == "connect";
+                return Results.Ok();
+            });
 
-            listener.Stop();
+            Console.WriteLine("V275 stand-in listening on " + app.Urls.First());
+            app.Run();
             Console.WriteLine("V275 stand-in shut down");
-            return 0;
         }
     }
 }
