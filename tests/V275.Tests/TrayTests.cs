@@ -27,6 +27,9 @@ namespace V275.Tests
 
         public InstalledService()
         {
+            // Each ServiceIface keeps a pool thread polling for good, and these tests make many.
+            ThreadPool.SetMinThreads(64, 64);
+
             string ebus = Path.Combine(InstallDir, "utilities", "ebus");
             Directory.CreateDirectory(ebus);
             foreach (string file in Directory.GetFiles(Path.Combine(Helpers.Root, "stubs", "EbusPlayer", "bin", Helpers.Configuration, "net10.0")))
