@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -70,6 +71,24 @@ namespace V275.Tests
             Assert.True(run.Process.WaitForExit(60000));
             output = run.Output;
             return run.Process.ExitCode;
+        }
+
+        /// <summary>
+        /// The system server's answer to a GET, or null while it doesn't answer.
+        /// </summary>
+        public static string Get(string port, string path)
+        {
+            try
+            {
+                using (HttpClient client = new HttpClient())
+                {
+                    return client.GetStringAsync("http://127.0.0.1:" + port + "/api/printinspection/" + path).Result;
+                }
+            }
+            catch
+            {
+                return null;
+            }
         }
 
         public static void Signal(Process process, string signal)

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Xml.Linq;
 using Xunit;
 
@@ -30,21 +29,6 @@ namespace V275.Tests
         int Install(out string output, string image, params string[] more)
         {
             return Helpers.RunService(_registry, out output, new[] { "install", "-V275Image:" + image, "-DataDirectory:" + _data, "-InstallDirectory:" + _install }.Concat(more).ToArray());
-        }
-
-        static bool ProgramAnswers()
-        {
-            try
-            {
-                using (HttpClient client = new HttpClient())
-                {
-                    return client.GetAsync("http://127.0.0.1:" + Port + "/api/printinspection/devices").Result.IsSuccessStatusCode;
-                }
-            }
-            catch
-            {
-                return false;
-            }
         }
 
         [Fact]
@@ -101,7 +85,7 @@ namespace V275.Tests
             values.Save(ValuesFile);
 
             ServiceRun run = Helpers.StartService(_registry);
-            Assert.True(Helpers.WaitFor(ProgramAnswers), run.Output);
+            Assert.True(Helpers.WaitFor(() => Helpers.Get(Port, "devices") != null), run.Output);
             Assert.False(run.Process.HasExited);
             Assert.Contains(string.Format("\"root={0}\" \"process=system\" \"webPort={1}\" \"install={2}\" \"data={3}\" \"log={2}\" \"debugPause=3\" extra=1",
                 Path.GetDirectoryName(Helpers.V275Image), Port, _install, _data), run.Output);
@@ -152,7 +136,7 @@ namespace V275.Tests
             string output;
             Install(out output, Helpers.V275Image, "-SystemServerPort:" + Port);
             ServiceRun run = Helpers.StartService(_registry);
-            Assert.True(Helpers.WaitFor(ProgramAnswers), run.Output);
+            Assert.True(Helpers.WaitFor(() => Helpers.Get(Port, "devices") != null), run.Output);
 
             Helpers.Signal(run.Process, "TERM");
 

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Reflection;
 using System.ServiceProcess;
 using System.Threading;
@@ -134,14 +133,6 @@ namespace V275.Tests
             return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
         }
 
-        static string Get(string path)
-        {
-            using (HttpClient client = new HttpClient())
-            {
-                return client.GetStringAsync("http://127.0.0.1:" + InstalledService.Port + "/api/printinspection/" + path).Result;
-            }
-        }
-
         [Fact]
         public void TrayIcon_ShowsItsMenu_AClickOpensIt_AndExitRemovesIt()
         {
@@ -221,11 +212,11 @@ namespace V275.Tests
 
             connect.PerformClick();
             Assert.True(Helpers.WaitFor(() => node.ImageIndex == ImageOf(form, "NodeGood.png") && connect.Text == "Disconnect"));
-            Assert.Contains("\"connected\":true", Get("2/connection"));
+            Assert.Contains("\"connected\":true", Helpers.Get(InstalledService.Port, "2/connection"));
 
             connect.PerformClick();
             Assert.True(Helpers.WaitFor(() => node.ImageIndex == ImageOf(form, "NodeBad.png") && connect.Text == "Connect"));
-            Assert.Contains("\"connected\":false", Get("2/connection"));
+            Assert.Contains("\"connected\":false", Helpers.Get(InstalledService.Port, "2/connection"));
         }
 
         [Fact]
@@ -310,6 +301,7 @@ namespace V275.Tests
         public void Restart_StopsAndStartsTheService_AndRaisesRestartComplete()
         {
             Assert.True(_service.Start(10));
+            Assert.True(Helpers.WaitFor(() => Helpers.Get(InstalledService.Port, "devices") != null));
             string pidFile = Path.Combine(Path.GetTempPath(), "V275Service.pid");
             string firstHost = File.ReadAllText(pidFile);
             bool complete = false;
