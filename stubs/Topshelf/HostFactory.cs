@@ -48,7 +48,7 @@ namespace Topshelf
     /// and, while it runs, a file holding the host's process id. The Mono registry is cached per
     /// process, so the id goes to a file that another process reads afresh.
     /// </summary>
-    public static class ServiceRegistration
+    internal static class ServiceRegistration
     {
         public const string ServicesKey = @"SYSTEM\CurrentControlSet\Services\";
         public const string ImagePathValue = "ImagePath";
