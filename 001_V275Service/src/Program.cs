@@ -165,7 +165,9 @@ namespace v275Service
                         RegistryKey rkSubKey = Registry.LocalMachine.OpenSubKey(subKeys[index], true);
                         while (rkSubKey != null && (++index < endIndex))
                         {
+                            RegistryKey parentKey = rkSubKey;
                             rkSubKey = rkSubKey.OpenSubKey(subKeys[index], true);
+                            parentKey.Close();
                         }
                         if (rkSubKey != null)
                         {
@@ -180,6 +182,7 @@ namespace v275Service
                             {
                                 Console.WriteLine("Failed to remove the registry key for " + serviceRegistry + " : " + e.Message);
                             }
+                            rkSubKey.Close();
                         }
                     });
 

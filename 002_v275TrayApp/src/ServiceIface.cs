@@ -46,6 +46,9 @@ namespace v275TrayApp
             try
             {
                 _service = new ServiceController(_serviceName);
+                // The constructor doesn't look the service up; reading its status does, and
+                // throws when the service isn't installed.
+                _ = _service.Status;
                 _isInstalled = true;
 
                 _serviceCheckTask = new Task(CheckServiceState);
@@ -53,6 +56,7 @@ namespace v275TrayApp
             }
             catch
             {
+                _service = null;
                 _isInstalled = false;
             }
         }
@@ -65,6 +69,7 @@ namespace v275TrayApp
                 if (_isRestarting)
                     return false;
                 
+                _isRestarting = true;
                 _restartTask = new Task(HandleRestart);
                 _restartTask.Start();       
             }
@@ -75,8 +80,7 @@ namespace v275TrayApp
         {
             lock(this)
             {
-                // The flag is set inside the task, not in Restart, so two Restart calls before
-                // this runs can both start a task.
+                // Restart has set the flag already; a direct call sets it here.
                 _isRestarting = true;
             }
             // Stop waits up to 12 seconds and Start up to 5. Start acts only if the service is
@@ -159,6 +163,7 @@ namespace v275TrayApp
             bool monitoring = true;
             while (monitoring)
             {
+                ServiceControllerStatus? changedTo = null;
                 lock (this)
                 {
                     _service.Refresh();
@@ -166,14 +171,15 @@ namespace v275TrayApp
                     // if the service differs from that value.
                     if (_status != _service.Status)
                     {
-                        if (ServiceStatusChanged != null)
-                        {
-                            // Handlers run on the monitor thread while the lock is held, so a
-                            // handler that calls Restart from another thread can block.
-                            ServiceStatusChanged(_service.Status);
-                        }
+                        changedTo = _service.Status;
                     }
                     _status = _service.Status;
+                }
+                // Handlers run on the monitor thread once the lock is released, so a handler
+                // that waits for the UI thread doesn't block a Restart asked there.
+                if (changedTo != null && ServiceStatusChanged != null)
+                {
+                    ServiceStatusChanged(changedTo.Value);
                 }
 
                 System.Threading.Thread.Sleep(SERVICE_CHECK_INTERVAL);

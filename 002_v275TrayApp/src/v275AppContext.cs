@@ -51,8 +51,17 @@ namespace v275TrayApp
         {
             _server.IsRunning = true;
 
-            if (_form != null)
-                _form.Invoke(new Action<ServiceControllerStatus>(_form.UpdateServiceStatus), newStatus );
+            // The UI thread may close the form at any time: it is read once, and a form that has
+            // no window, or no longer has one, misses the update.
+            ServiceForm form = _form;
+            try
+            {
+                if (form != null)
+                    form.Invoke(new Action<ServiceControllerStatus>(form.UpdateServiceStatus), newStatus );
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         private void _server_NodesUpdated()

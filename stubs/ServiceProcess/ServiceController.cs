@@ -24,16 +24,13 @@ namespace System.ServiceProcess
     public class ServiceController
     {
         private readonly string _serviceName;
-        private readonly string _imagePath;
 
+        /// <summary>
+        /// As with the service manager, the service is looked up only when it is used.
+        /// </summary>
         public ServiceController(string name)
         {
             _serviceName = name;
-            _imagePath = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\" + name, "ImagePath", null) as string;
-            if (String.IsNullOrEmpty(_imagePath))
-            {
-                throw new InvalidOperationException("Service " + name + " was not found on computer '.'.");
-            }
         }
 
         /// <summary>
@@ -41,7 +38,11 @@ namespace System.ServiceProcess
         /// </summary>
         public ServiceControllerStatus Status
         {
-            get { return HostProcessId() > 0 ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped; }
+            get
+            {
+                ImagePath();
+                return HostProcessId() > 0 ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
+            }
         }
 
         /// <summary>
@@ -56,7 +57,7 @@ namespace System.ServiceProcess
         /// </summary>
         public void Start()
         {
-            Process.Start(new ProcessStartInfo(_imagePath) { UseShellExecute = false }).Dispose();
+            Process.Start(new ProcessStartInfo(ImagePath()) { UseShellExecute = false }).Dispose();
         }
 
         /// <summary>
@@ -82,6 +83,19 @@ namespace System.ServiceProcess
                 }
                 Thread.Sleep(250);
             }
+        }
+
+        /// <summary>
+        /// The registered host; a service that isn't installed throws.
+        /// </summary>
+        private string ImagePath()
+        {
+            string imagePath = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\" + _serviceName, "ImagePath", null) as string;
+            if (String.IsNullOrEmpty(imagePath))
+            {
+                throw new InvalidOperationException("Service " + _serviceName + " was not found on computer '.'.");
+            }
+            return imagePath;
         }
 
         private int HostProcessId()

@@ -164,7 +164,9 @@ namespace V275.Tests
             Assert.True(Helpers.WaitFor(() => status.Text == "Stopped"));
             Assert.Equal(Color.Red, status.ForeColor);
 
-            form.UpdateServiceStatus(new ServiceIface("NoSuchService").State);
+            ServiceIface missing = new ServiceIface("NoSuchService");
+            Assert.False(missing.IsInstalled);
+            form.UpdateServiceStatus(missing.State);
             Assert.Equal("PausePending", status.Text);
         }
 
@@ -312,6 +314,28 @@ namespace V275.Tests
             Assert.True(Helpers.WaitFor(() => complete, 30));
             Assert.Equal(ServiceControllerStatus.Running, _service.State);
             Assert.NotEqual(firstHost, File.ReadAllText(pidFile));
+        }
+
+        [Fact]
+        public void ARestartAsked_WhileAStateChangeWaitsForTheWindow_GoesAhead()
+        {
+            ServiceForm form = ShowWindow();
+            Label status = Field<Label>(form, "lblServiceStatus");
+            Assert.True(_service.Start(10));
+            Assert.True(Helpers.WaitFor(() => status.Text == "Running"));
+            bool complete = false;
+            _service.RestartComplete += () => complete = true;
+
+            // The window's thread pumps no messages while the service stops and a while after,
+            // so the monitor's update for the stop waits for it; then that thread waits for a restart.
+            Assert.True(_service.Stop(20));
+            Thread.Sleep(2500);
+            Thread restart = new Thread(() => _service.Restart());
+            restart.Start();
+            bool wentAhead = restart.Join(2000);
+
+            Assert.True(Helpers.WaitFor(() => complete && status.Text == "Running", 30));
+            Assert.True(wentAhead);
         }
 
         [Fact]

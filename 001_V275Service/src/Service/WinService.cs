@@ -165,7 +165,7 @@ namespace v275Service.Service
                     Log.Trace(argString);
 
                     // The program is launched only when the image and both folders exist;
-                    // otherwise the exception below is swallowed and start reports false.
+                    // otherwise the exception below is logged and start reports false.
                     if (File.Exists(Image) &&
                         Directory.Exists(DataDir) &&
                         Directory.Exists(InstallDir))
@@ -190,8 +190,9 @@ namespace v275Service.Service
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Log.Error(e.Message);
                 rc = false;
             }
 
@@ -306,8 +307,9 @@ namespace v275Service.Service
             // Set a short timeout
             NavigationServer.Timeout = new TimeSpan(0, 0, 0, 0, /* milliseconds */ 500);
             HttpResponseMessage response = null;
-            // The probe uses a fixed port 8080 regardless of the configured port.
-            const string uri = "http://127.0.0.1:8080/ocr/product";
+            // The probe uses the configured port, read as SendShutdownMsg reads it.
+            object port = Registry.GetValue(serviceRegistry, systemServerPortRegistry, -1);
+            string uri = String.Format("http://127.0.0.1:{0}/ocr/product", (port == null) ? 8080 : (int)port);
 
             // Now attempt the navigation server
             const int maxAttempts = /* tries */ 40;
