@@ -19,8 +19,9 @@ namespace V275.Tests
     /// </summary>
     static class Helpers
     {
-        public static readonly string Root = FindRoot(AppDomain.CurrentDomain.BaseDirectory);
-        public static readonly string Configuration = Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')));
+        static readonly string TestDir = Path.GetDirectoryName(typeof(Helpers).Assembly.Location);
+        public static readonly string Root = FindRoot(TestDir);
+        public static readonly string Configuration = Path.GetFileName(Path.GetDirectoryName(TestDir));
         public static readonly string ServiceExe = Path.Combine(Root, "001_V275Service", "src", "bin", Configuration, "net48", "V275Service.exe");
         public static readonly string V275Image = Path.Combine(Root, "stubs", "V275", "bin", Configuration, "net10.0", "V275");
 

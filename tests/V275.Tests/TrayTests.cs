@@ -28,6 +28,10 @@ namespace V275.Tests
         {
             // Each ServiceIface keeps a pool thread polling for good, and these tests make many.
             ThreadPool.SetMinThreads(64, 64);
+            // Under Mono, Windows Forms' context sends every continuation to the first thread that
+            // made a control, while xunit moves from pool thread to pool thread and waits for the
+            // async void calls that a test starts; without it they run on the pool.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
 
             string ebus = Path.Combine(InstallDir, "utilities", "ebus");
             Directory.CreateDirectory(ebus);
