@@ -30,7 +30,7 @@ namespace V275.Tests
             ThreadPool.SetMinThreads(64, 64);
             // Under Mono, Windows Forms' context sends every continuation to the first thread that
             // made a control, while xunit moves from pool thread to pool thread and waits for the
-            // async void calls that a test starts; without it they run on the pool.
+            // async void calls that a test starts; with the context off they run on the pool.
             WindowsFormsSynchronizationContext.AutoInstall = false;
 
             string ebus = Path.Combine(InstallDir, "utilities", "ebus");
