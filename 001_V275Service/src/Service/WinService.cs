@@ -13,7 +13,7 @@ namespace v275Service.Service
     class WinService
     {
         public ILog Log { get; private set; }
-        private Thread MontiorThread { get; set; }
+        private Thread MonitorThread { get; set; }
         private string _dataDir = "";
         private string _installDir = "";
 
@@ -108,7 +108,7 @@ namespace v275Service.Service
                 Log.Info("Service Starting, Attempting to Launch the System Node...");
 
                 // A second start while a monitor thread exists fails and reports false to Start.
-                if (MontiorThread != null)
+                if (MonitorThread != null)
                 {
                     throw new Exception("Already Running");
                 }
@@ -180,8 +180,8 @@ namespace v275Service.Service
                         {
                             // The Process object is disposed when this block ends, which does not
                             // stop the launched program.
-                            MontiorThread = new Thread(ProcessMonitorThread);
-                            MontiorThread.Start();
+                            MonitorThread = new Thread(ProcessMonitorThread);
+                            MonitorThread.Start();
                         }
                     }
                     else
