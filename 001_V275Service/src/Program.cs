@@ -201,7 +201,7 @@ namespace v275Service
 
             // The Topshelf exit code enum is converted to its underlying integer so the process
             // exit code reflects the host result.
-            Environment.ExitCode = (int)Convert.ChangeType(rc, rc.GetTypeCode());
+            Environment.ExitCode = (int)rc;
         }
     }
 }
