@@ -305,14 +305,14 @@ namespace v275Service.Service
         private static async void ProcessMonitorThread()
         {
             // Set a short timeout
-            NavigationServer.Timeout = new TimeSpan(0, 0, 0, 0, /* milliseconds */ 500);
+            NavigationServer.Timeout = TimeSpan.FromMilliseconds(500);
             HttpResponseMessage response = null;
             // The probe uses the configured port, read as SendShutdownMsg reads it.
             object port = Registry.GetValue(serviceRegistry, systemServerPortRegistry, -1);
             string uri = String.Format("http://127.0.0.1:{0}/ocr/product", (port == null) ? 8080 : (int)port);
 
             // Now attempt the navigation server
-            const int maxAttempts = /* tries */ 40;
+            const int maxAttempts = 40;
 
             // Up to 40 attempts of 500 ms each bound the wait to about 20 seconds when requests
             // time out.
