@@ -95,11 +95,11 @@ namespace v275TrayApp
                     var source = token.SelectToken("source");
                     if((source != null) && (source.Type == JTokenType.Array))
                     {
-                        foreach(var token1 in source)
+                        foreach(var sourceToken in source)
                         {
-                            if(token1.Type == JTokenType.String)
+                            if(sourceToken.Type == JTokenType.String)
                             {
-                                _source.Add(token1.Value<string>());
+                                _source.Add(sourceToken.Value<string>());
                             }
                         }
                     }
