@@ -22,7 +22,7 @@ namespace V275.Tests
         static readonly string TestDir = Path.GetDirectoryName(typeof(Helpers).Assembly.Location);
         public static readonly string Root = FindRoot(TestDir);
         public static readonly string Configuration = Path.GetFileName(Path.GetDirectoryName(TestDir));
-        public static readonly string ServiceExe = Path.Combine(Root, "001_V275Service", "src", "bin", Configuration, "net48", "V275Service.exe");
+        public static readonly string ServiceExe = Path.Combine(Root, "src", "V275Service", "bin", Configuration, "net48", "V275Service.exe");
         public static readonly string V275Image = Path.Combine(Root, "stubs", "V275", "bin", Configuration, "net10.0", "V275");
 
         static string FindRoot(string dir)
