@@ -134,7 +134,7 @@ namespace v275Service.Service
                     object pause = Registry.GetValue(serviceRegistry, debugPauseRegistry, 0);
                     int DebugPause = (pause == null) ? 0 : (int)pause;
 
-                    // Append ating the end of the command line args
+                    // Appended at the end of the command line args
                     string configArgAppend = (string)Registry.GetValue(serviceRegistry, argAppend, "");
 
                     // Each argument is quoted so paths containing spaces reach the program as
